@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+
+namespace System.Global
+{
+    public class Message
+    {
+        #region /// <summary> 消息中心区域
+
+        #region /// <summary> 基础事件方法
+        public delegate object MessageHandler(ref bool Break, string Key, object Value,object Parameter, object UserState);
+        /// <summary>
+        /// Target list for broadcasts, while Subscribe_Poll holds which keys each handler receives.
+        /// </summary>
+        private static event MessageHandler Monitor;
+        public static Delegate[] GetInvocationList()
+        {
+            // Throws when there are no subscribers, because Monitor is then null.
+            return Monitor.GetInvocationList();
+        }
+        /// <summary> 广播消息
+        /// 
+        /// </summary>
+        public static Dictionary<object, object> Broadcast(string Key, object Value, object Parameter, object UserState)
+        {
+            // Returns null, not an empty dictionary, when nobody subscribed to the key.
+            if (!Subscribe_Poll.ContainsKey(Key))
+            {
+                return null;
+            }
+            Dictionary<object, object> _Result = new Dictionary<object, object>();
+            if (Monitor != null)
+            {
+                object[] p = null;
+                Delegate[] targets = Monitor.GetInvocationList();
+                for (int i = 0; i < targets.Length; i++)
+                {
+                    if (Subscribe_Poll[Key].ContainsKey(targets[i]))
+                    {
+                        // The first slot is a boxed Break flag; DynamicInvoke writes the ref value
+                        // back into the array, so a handler setting Break to true stops the
+                        // remaining handlers.
+                        p = new object[] { false, Key, Value, Parameter, UserState };
+                        _Result[targets[i]] = targets[i].DynamicInvoke(p);
+                        if ((bool)p[0])
+                        {
+                            return _Result;
+                        }
+                    }
+                }
+            }
+            return _Result;
+        }
+        #endregion /// <summary> 基础事件方法
+
+        #region /// <summary> 注册消息区域
+        public static Dictionary<string, Dictionary<object, object>> Subscribe_Poll = new Dictionary<string, Dictionary<object, object>>(99);
+        public static void Subscribe_Dequeue(MessageHandler Target, string[] Key)
+        {
+            // Removes the handler from Monitor for all keys, even when it stays listed in
+            // Subscribe_Poll under keys not passed here.
+            Monitor -= Target;
+            for (int i = 0; i < Key.Length; i++)
+            {
+                if (Subscribe_Poll.ContainsKey(Key[i]))
+                {
+                    if (Subscribe_Poll[Key[i]].ContainsKey(Target))
+                    {
+                        Subscribe_Poll[Key[i]].Remove(Target);
+                    }
+                    if (Subscribe_Poll[Key[i]].Count == 0)
+                    {
+                        // Empty key entries are removed so that Broadcast returns null for them
+                        // again.
+                        Subscribe_Poll.Remove(Key[i]);
+                    }
+                }
+            }
+        }
+        /// <summary> 订阅事件
+        /// 
+        /// </summary>
+        public static int Subscribe_Enqueue(MessageHandler Target, string[] Key)
+        {
+            if (Key == null || Key.Length == 0)
+            {
+                return 0;
+            }
+            int _Result = 0;
+            Dictionary<object, object> _Temp = null;
+            for (int i = 0; i < Key.Length; i++)
+            {
+                if (Subscribe_Poll.ContainsKey(Key[i]))
+                {
+                    _Temp = Subscribe_Poll[Key[i]];
+                }
+                else
+                {
+                    _Temp = new Dictionary<object, object>(9);
+                    Subscribe_Poll.Add(Key[i], _Temp);
+                }
+                if (!_Temp.ContainsKey(Target))
+                {
+                    _Result++;
+                    _Temp.Add(Target, null);
+                }
+            }
+            _Temp = null;
+            // Adds the handler to Monitor only when at least one key is new for it, so an already
+            // subscribed handler is not added twice.
+            if (_Result > 0)
+            {
+                Monitor += Target;
+            }
+            return _Result;
+        }
+        #endregion /// <summary> 注册消息
+
+        #endregion /// <summary> 消息中心区域
+
+    }
+}
