@@ -198,6 +198,12 @@ namespace System.Global
         public int ReadCount_EqualZero_TryCount;
         #endregion /// <summary> 直接读取数据区域
         #region /// <summary> 缓存区的重设方法
+        /// <summary> 文件缓存器存放在系统的临时文件夹.
+        /// </summary>
+        public CacheBase() : this(System.IO.Path.GetTempPath())
+        {
+        }
+
         /// <summary> 指定缓存文件缓存器存放文件的文件夹.
         /// </summary>
         public CacheBase(string p_FileCache_RootPath)

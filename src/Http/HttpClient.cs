@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using System.Net;
 using System.Net.Sockets;
 using System.IO;
+using Stream = System.IO.Stream;
 using System.Global;
 using System.Security;
 using System.Security.Cryptography.X509Certificates;
