@@ -16,8 +16,8 @@ namespace System.Code
     {
         public Transcoding_Key Key_Transcoding = Transcoding_Key.Unaltered;
 
-        public string[] Filter_Mark__Bin = { "{", "\"" };
-        public string[] Filter_Mark__End = { "}", "\"" };
+        public string[] Filter_Mark__Bin = { "{", "\"", "[" };
+        public string[] Filter_Mark__End = { "}", "\"", "]" };
 
         /// <summary> 普通方法组件 </summary>
         public System.Global.Text Text = new System.Global.Text();
@@ -1009,7 +1009,7 @@ namespace System.Code
                     }
 
                     //解析数组成员
-                    string[] tempArrayValue = Text.Cleave(temp_ChartStart_2, ",", StringComparison.Ordinal, Filter_Mark__Bin, Filter_Mark__End);
+                    string[] tempArrayValue = Text.Cleave(temp_ChartStart_2, p_Char_Margin, StringComparison.Ordinal, Filter_Mark__Bin, Filter_Mark__End);
                     if (tempArrayValue.Length != 0)
                     {
                         //声明数组

@@ -31,7 +31,7 @@ namespace System.Code
         /// <summary>
         /// Cuts each string value at the first occurrence of the separator, keeping only the part
         /// before it. For example "8080#port" with "#" becomes "8080". Values that are neither
-        /// string nor string[] are left out of the result.
+        /// string nor string[], such as numbers, are kept as they are.
         /// </summary>
         private Dictionary<string, object> Dictionary_Remove_Remark(Dictionary<string, object> p_Dictionary, string p_Value_Remark__SplitChar)
         {
@@ -81,6 +81,10 @@ namespace System.Code
 
                     reValue[kv.Key] = array;
                 }
+                else
+                {
+                    reValue[kv.Key] = kv.Value;
+                }
             }
 
             return reValue;
@@ -115,7 +119,8 @@ namespace System.Code
             string text = File.ReadAllText(p_FileName, this._KeyValue.Encoding);
             text = text.Replace("\r", "");
 
-            // p_Value_Remark__SplitChar is not passed on; file lookups always use "=" and "\n".
+            // Remarks are cut from every value before the lookup; file lookups use "=" and "\n".
+            text = this._KeyValue.KeyValue_Encode(Dictionary_Remove_Remark(this._KeyValue.KeyValue_Decode(text, "=", "\n", false), p_Value_Remark__SplitChar), "=", "\n");
             return this.SelectForText(ref text, p_Key, "=", "\n");
         }
 

@@ -57,9 +57,6 @@ namespace System.Global
         public static Dictionary<string, Dictionary<object, object>> Subscribe_Poll = new Dictionary<string, Dictionary<object, object>>(99);
         public static void Subscribe_Dequeue(MessageHandler Target, string[] Key)
         {
-            // Removes the handler from Monitor for all keys, even when it stays listed in
-            // Subscribe_Poll under keys not passed here.
-            Monitor -= Target;
             for (int i = 0; i < Key.Length; i++)
             {
                 if (Subscribe_Poll.ContainsKey(Key[i]))
@@ -76,6 +73,25 @@ namespace System.Global
                     }
                 }
             }
+            // The handler leaves Monitor only when no key lists it any more.
+            if (!Subscribe_Contains(Target))
+            {
+                Monitor -= Target;
+            }
+        }
+        /// <summary> 是否有任何键订阅了该事件
+        /// 
+        /// </summary>
+        private static bool Subscribe_Contains(MessageHandler Target)
+        {
+            foreach (Dictionary<object, object> _Targets in Subscribe_Poll.Values)
+            {
+                if (_Targets.ContainsKey(Target))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
         /// <summary> 订阅事件
         /// 
@@ -87,6 +103,7 @@ namespace System.Global
                 return 0;
             }
             int _Result = 0;
+            bool _Subscribed = Subscribe_Contains(Target);
             Dictionary<object, object> _Temp = null;
             for (int i = 0; i < Key.Length; i++)
             {
@@ -106,9 +123,9 @@ namespace System.Global
                 }
             }
             _Temp = null;
-            // Adds the handler to Monitor only when at least one key is new for it, so an already
-            // subscribed handler is not added twice.
-            if (_Result > 0)
+            // Adds the handler to Monitor only when no key listed it before, so it is never in
+            // Monitor twice.
+            if (_Result > 0 && !_Subscribed)
             {
                 Monitor += Target;
             }

@@ -255,86 +255,43 @@ namespace System.Global
             {
                 p_Count = p_Parent.Length;
             }
-            bool _Finded = true;
-            int _Finded_Bin = -1;
-            int _Start_Limit = p_Count - p_Child.Length;
-            int _Last_Found = -1;
-            // The comparison is strict, so a match starting exactly at p_Count minus the separator
-            // length is never tried.
-            while (p_Start < _Start_Limit)
+            // Knuth-Morris-Pratt search: _Next[j] is the length of the longest proper prefix of
+            // p_Child[0..j] that is also a suffix of it, so every byte of [p_Start, p_Count) is
+            // read once and the first match at any start that fits is returned.
+            int[] _Next = new int[p_Child.Length];
+            for (int i = 1, k = 0; i < p_Child.Length; i++)
             {
-                _Last_Found = p_Parent.Length - p_Start - p_Child.Length + 1;
-                if (_Last_Found < 0)
+                while (k > 0 && !Byte_Compare(p_Child[i], p_Child[k], p_IgnoreCase))
                 {
-                    break;
+                    k = _Next[k - 1];
                 }
-                // Jumps straight to the next occurrence of the separator's first byte and only
-                // then compares the remaining bytes.
-                _Finded_Bin = Array.IndexOf(p_Parent, p_Child[0], p_Start, _Last_Found);
-                if (_Finded_Bin == -1)
+                if (Byte_Compare(p_Child[i], p_Child[k], p_IgnoreCase))
                 {
-                    // With ignore case, the other-case form of the first byte is searched only
-                    // when the exact byte was not found anywhere in the range.
-                    if (p_IgnoreCase)
-                    {
-                        bool _isLatium = false;
-                        byte _Byte_Latium = Byte_IsLatium(p_Child[0], ref _isLatium);
-                        if (_isLatium)
-                        {
-                            _Finded_Bin = Array.IndexOf(p_Parent, _Byte_Latium, p_Start, _Last_Found);
-                        }
-                    }
+                    k++;
                 }
-
-                if (_Finded_Bin > -1)
-                {
-                    _Finded = true;
-                    if (p_IgnoreCase)
-                    {
-                        for (long j = 1; j < p_Child.Length; j++)
-                        {
-                            if (!Byte_IgnoreCaseCompare(p_Parent[_Finded_Bin + j], p_Child[j]))
-                            {
-                                _Finded = false;
-                                break;
-                            }
-                        }
-                    }
-                    else
-                    {
-                        for (long j = 1; j < p_Child.Length; j++)
-                        {
-                            if (p_Parent[_Finded_Bin + j] != p_Child[j])
-                            {
-                                _Finded = false;
-                                break;
-                            }
-                        }
-                    }
-                }
-                else
-                {
-                    _Finded = false;
-                }
-                if (_Finded)
-                {
-                    break;
-                }
-                //如果当前查找到的起始点小于之前起始点的话，则起始点顺移
-                if (_Finded_Bin > p_Start)
-                {
-                    p_Start = _Finded_Bin + 1;
-                }
-                else
-                {
-                    p_Start++;
-                }
+                _Next[i] = k;
             }
-            if (_Finded)
+            for (int i = p_Start, k = 0; i < p_Count; i++)
             {
-                return _Finded_Bin;
+                while (k > 0 && !Byte_Compare(p_Parent[i], p_Child[k], p_IgnoreCase))
+                {
+                    k = _Next[k - 1];
+                }
+                if (Byte_Compare(p_Parent[i], p_Child[k], p_IgnoreCase))
+                {
+                    k++;
+                }
+                if (k == p_Child.Length)
+                {
+                    return i - k + 1;
+                }
             }
             return -1;
+        }
+
+        private bool Byte_Compare(byte p_Standard, byte p_Comparative, bool p_IgnoreCase)
+        {
+            return p_IgnoreCase ? Byte_IgnoreCaseCompare(p_Standard, p_Comparative) : p_Standard == p_Comparative;
         }
 
         public bool Byte_IgnoreCaseCompare(byte p_Standard, byte p_Comparative)
@@ -411,6 +368,7 @@ namespace System.Global
             public void Reset(Stream.Order p_ReadOrder)
             {
                 //按照读取的顺序来
+                _ReadOrder = p_ReadOrder;
                 if (_ReadOrder == Stream.Order.Descending)
                 {
                     // Reading backwards starts at the end of the stream and walks toward the

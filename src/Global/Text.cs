@@ -317,13 +317,13 @@ namespace System.Global
 
             while (aIndex < p_Context.Length)
                 {
-                // A separator found right at aIndex ends the pending piece and is skipped one
-                // character at a time. Runs of separators therefore produce no empty items.
+                // A separator found right at aIndex ends the pending piece and is skipped whole.
+                // Runs of separators therefore produce no empty items.
                 xBinIndex = this.Get_Leftmost(p_Context, aIndex, new string[] { p_Separator }, p_StringComparison, ref aMissingIndex);
                 if (xBinIndex == aIndex)
                     {
                     if (aContext != "") { s_List.Add(aContext); aContext = ""; }
-                    aIndex++;
+                    aIndex += p_Separator.Length;
                     continue;
                     }
 
@@ -355,7 +355,7 @@ namespace System.Global
                     // The bracketed text is added to the pending piece rather than emitted, so
                     // text around it joins the same item.
                     aContext = aContext + p_Context.Substring(aIndex, xBinIndex - aIndex + p_Twins_End[aMissingIndex].Length);
-                    aIndex = xBinIndex + 1;
+                    aIndex = xBinIndex + p_Twins_End[aMissingIndex].Length;
                     if (aIndex == p_Context.Length)
                         {
                         s_List.Add(aContext);
@@ -371,7 +371,7 @@ namespace System.Global
                 aContext = "";
 
                 s_List.Add(xContext);
-                aIndex = xBinIndex + 1;
+                aIndex = xBinIndex + p_Separator.Length;
                 //--------------------------------------------
                 }
             }
