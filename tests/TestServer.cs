@@ -21,6 +21,7 @@ namespace Systems.Tests
             Listener.OnConnect_Bin += p_Context =>
             {
                 HttpCore _Core = new HttpCore();
+                _Core.Uri = Uri("/");
                 _Core.OnDatas = p_OnDatas;
                 p_Context.Parser = _Core;
                 _Core.Reset(p_Context, 0);

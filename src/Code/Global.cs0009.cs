@@ -133,7 +133,7 @@ namespace System.Code {
 
 				// (int[][])v2 碎片
 				// (int[][])v2[0] 属性 分割
-				// (int[][])v2[1] 属性值 分割
+				// (int[][])v2[1] 属性值 开头: the content runs from there to the end, less the trailing CRLF
 
 				v3 = this._KeyValue.Encoding.GetString(Buffer, v2[0][0], v2[0][1]);
 
@@ -146,11 +146,11 @@ namespace System.Code {
 				// v3= Content-Disposition: form-data; name="file1"
 				// v3= Content-Disposition: form-data; name="file1"; filename="data.dat"
 
-				DI = this._KeyValue.KeyValue_Decode(v3, "=", ";", false);
+				DI = this._KeyValue.KeyValue_Decode(v3, "=", ";", true);
 				Items.Add(DI);
 
 				// 参考 new line
-				len = (v2[1][1] - this._New_Line.Length);
+				len = (Buffer.Length - v2[1][0] - this._New_Line.Length);
 				if (len < 0) len = 0;
 
 				// 判断是否为文件

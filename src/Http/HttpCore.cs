@@ -126,7 +126,7 @@ namespace System.Http
             }
             int index = p_COOKIE.IndexOf(";", StringComparison.OrdinalIgnoreCase);
             if (index == -1)
-            { return "";  }
+            { index = p_COOKIE.Length; }
             NAME_VALUE = p_COOKIE.Substring(0, index);
             SingleSec = NAME_VALUE.Trim().Split('=');
             if (SingleSec.Length != 2)
@@ -533,7 +533,10 @@ namespace System.Http
             NameValueCollection Form_Fields = null;
             HttpFileCollection Form_Files = new HttpFileCollection();
             string CRLF = "\r\n";
-            if (Cache_Header_Object["Content-Type"] == null)
+            string ContentType = Cache_Header_Object["Content-Type"] == null ? "" : Cache_Header_Object["Content-Type"];
+            bool IsFormData = ContentType.StartsWith("multipart/form-data");
+            bool IsKeyValue = ContentType.StartsWith("application/x-www-form-urlencoded");
+            if (!IsFormData && !IsKeyValue)
             {
                 _Stopwatch.Reset();
                 _Stopwatch.Start();
@@ -544,7 +547,7 @@ namespace System.Http
                 ClientReq.UserState = new NameValueCollection();
                 ClientReq.UserState["Server Direct  To Text Time Spent"] = _Stopwatch.ElapsedMilliseconds + " MilliSecond";
             }
-            else if (Cache_Header_Object["Content-Type"].StartsWith("multipart/form-data"))
+            else if (IsFormData)
             {
                 string Form_Data_Sign = this.Tool_Text.ChooseInner(Cache_Header_Object["Content-Type"] + CRLF, "boundary=", CRLF);
                 _Stopwatch.Reset();
@@ -571,7 +574,7 @@ namespace System.Http
                 ClientReq.UserState = new NameValueCollection();
                 ClientReq.UserState["Server FormData Decode Time Spent"] = _Stopwatch.ElapsedMilliseconds + " MilliSecond";
             }
-            else if (Cache_Header_Object["Content-Type"] == "application/x-www-form-urlencoded")
+            else
             {
                 String RawData = this.Encoding.GetString(_Cache_Entity_Buffer);
                 Coder_KeyValue.Key_Transcoding = Code.KeyValue.Transcoding_Key.Unaltered;

@@ -122,6 +122,12 @@ namespace System.Http
             if (_X509Certificate != null)
             {
                 _Stream__ = Get_SslStream(_Stream__, _X509Certificate);
+                // A failed handshake ends this connection only.
+                if (_Stream__ == null)
+                {
+                    (p_Socket_Client as Socket).Close();
+                    return;
+                }
             }
             Context _Context = new Context(_ContextBufferSize, _Stream__, p_Socket_Client as Socket);
             if (onConnect_Bin != null)
