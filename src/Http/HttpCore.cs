@@ -424,12 +424,12 @@ namespace System.Http
                     return;
                 }
                 _Frame.AllData.Write(_Frame.Paydata, 0, _Frame.Paydata.Length);
+                _FrameLength  = _Frame.Length;
                 if(_Frame.Final)
                 {
                     p_Context.Entity = _Frame;
                     if (OnDatas != null) { OnDatas(p_Context); }
                     p_Context.Entity = null;
-                    _FrameLength  = _Frame.Length;
                     _Frame = null;
                 }
                 More = _Cache_Stream_TcpRaw.Length - _FrameLength;
@@ -776,12 +776,6 @@ namespace System.Http
                 _Frame.Final = true;
             }
             _Frame.FrameType = _Frame.Parse_FrameType(_OPCODE);
-            if (_Frame.FrameType == FrameType.Close)
-            { return false; }
-            if (_Frame.FrameType == FrameType.Ping)
-            { return false; }
-            if (_Frame.FrameType == FrameType.Pong)
-            { return false; }
 
             _Pointer++;
             _Step = 1;
