@@ -86,6 +86,24 @@ namespace Systems.Tests
         }
 
         [Fact]
+        public void FormData_Encode_Then_Decode()
+        {
+            FormData _FormData = new FormData();
+            byte[] _File = { 0, 13, 10, 13, 10, 255 };
+            byte[] _Body = _FormData.FormDataBuffer("XyZ", new[]
+            {
+                new Dictionary<string, object> { { "name", "field1" }, { "entity", "a\r\n\r\nb" } },
+                new Dictionary<string, object> { { "name", "upload" }, { "filename", "f.bin" }, { "entity", _File } },
+            });
+            Dictionary<string, object>[] _Parts = _FormData.FormDataDecode(_Body, "XyZ");
+            Assert.Equal(2, _Parts.Length);
+            Assert.Equal("field1", _Parts[0]["name"]);
+            Assert.Equal("a\r\n\r\nb", _Parts[0]["entity"]);
+            Assert.Equal("f.bin", _Parts[1]["filename"]);
+            Assert.Equal(_File, ((MemoryStream)_Parts[1]["entity"]).ToArray());
+        }
+
+        [Fact]
         public void Compression_Deflate_RoundTrip()
         {
             Compression _Compression = new Compression();
