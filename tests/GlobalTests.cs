@@ -182,15 +182,22 @@ namespace Systems.Tests
         }
 
         [Fact]
-        public void Timeout_Waits_For_A_Report()
+        public void Timeout_Returns_Each_Waits_Own_Report()
         {
             Timeout _Timeout = new Timeout();
             new Thread(() => { Thread.Sleep(100); _Timeout.Timeout___Report_____State(true); }).Start();
             Assert.True(_Timeout.Timeout___Watching___Synch(5000, false));
 
+            // An earlier success is not kept: with no report the wait lasts to the timeout.
             DateTime _Begin = DateTime.Now;
-            Assert.False(new Timeout().Timeout___Watching___Synch(200, false));
+            Assert.False(_Timeout.Timeout___Watching___Synch(200, false));
             Assert.True((DateTime.Now - _Begin).TotalMilliseconds >= 150);
+
+            // The timed-out wait's own report comes late and is dropped; the next wait gets its
+            // own report, even one made before it begins.
+            _Timeout.Timeout___Report_____State(false);
+            _Timeout.Timeout___Report_____State(true);
+            Assert.True(_Timeout.Timeout___Watching___Synch(5000, false));
         }
     }
 }

@@ -6,31 +6,49 @@ namespace System.Global
     public class Timeout
         {
         private bool ____Timeout__State = false;
-        private ManualResetEvent ____Timeout__Event = new ManualResetEvent(true);
+        private ManualResetEvent ____Timeout__Event = new ManualResetEvent(false);
+        /// <summary>
+        /// Reports still to come for waits that timed out; each is dropped when it comes.
+        /// </summary>
+        private int ____Timeout__Late = 0;
 
         /// <summary>
-        /// Returns at once while a success from an earlier report is still held. Otherwise it
-        /// blocks until a report or the timeout and returns the reported result, which is false
-        /// when the wait timed out.
+        /// Blocks until a report or the timeout and returns the reported result, which is false
+        /// when the wait timed out. A report made before the wait began is kept for it; nothing
+        /// is kept for the next wait.
         /// </summary>
         public bool Timeout___Watching___Synch(Int32 millisecondsTimeout, Boolean exitContext)
             {
-            if (____Timeout__State == true) { return true; }
+            bool _Reported = ____Timeout__Event.WaitOne(millisecondsTimeout, exitContext);
 
-            ____Timeout__State = false;
-            ____Timeout__Event.Reset();
-
-            ____Timeout__Event.WaitOne(millisecondsTimeout, exitContext);
-
-            return ____Timeout__State;
+            lock (____Timeout__Event)
+                {
+                // Timed out with no report: the report of this wait comes later and is dropped.
+                if (!____Timeout__Event.WaitOne(0))
+                    {
+                    ____Timeout__Late++;
+                    }
+                bool _State = _Reported && ____Timeout__State;
+                ____Timeout__State = false;
+                ____Timeout__Event.Reset();
+                return _State;
+                }
             }
 
         public void Timeout___Report_____State(bool p_IsSuccess)
             {
-            // The result is stored before the event is set so the waiting thread reads it after
-            // waking.
-            ____Timeout__State = p_IsSuccess;
-            ____Timeout__Event.Set();
+            lock (____Timeout__Event)
+                {
+                if (____Timeout__Late > 0)
+                    {
+                    ____Timeout__Late--;
+                    return;
+                    }
+                // The result is stored before the event is set so the waiting thread reads it
+                // after waking.
+                ____Timeout__State = p_IsSuccess;
+                ____Timeout__Event.Set();
+                }
             }
         }
     }

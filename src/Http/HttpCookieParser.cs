@@ -50,7 +50,22 @@ namespace System.Http
         }
         public string SetCookie(string p_Name, string p_Value)
         {
-            return "";
+            string _cookiestring = "";
+            // 遍历域名和路径,更新所有同名的COOKIE
+            foreach (var item in this)
+            {
+                foreach (var item2 in item.Value)
+                {
+                    ___COOKIE_NAME_LIST = item2.Value;
+                    if (___COOKIE_NAME_LIST.ContainsKey(p_Name))
+                    {
+                        ___COOKIE_ARGS_LIST = ___COOKIE_NAME_LIST[p_Name];
+                        ___COOKIE_ARGS_LIST["value"] = p_Value;
+                        _cookiestring = p_Name + "=" + p_Value;
+                    }
+                }
+            }
+            return _cookiestring;
         }
         #endregion
         public override string ToString()
