@@ -120,8 +120,7 @@ namespace System.Code
             text = text.Replace("\r", "");
 
             // Remarks are cut from every value before the lookup; file lookups use "=" and "\n".
-            text = this._KeyValue.KeyValue_Encode(Dictionary_Remove_Remark(this._KeyValue.KeyValue_Decode(text, "=", "\n", false), p_Value_Remark__SplitChar), "=", "\n");
-            return this.SelectForText(ref text, p_Key, "=", "\n");
+            return this.SelectForDictionary(Dictionary_Remove_Remark(this._KeyValue.KeyValue_Decode(text, "=", "\n", false), p_Value_Remark__SplitChar), p_Key);
         }
 
         /// <summary>
@@ -132,13 +131,20 @@ namespace System.Code
         /// <returns></returns>
         public string[] SelectForText(ref string p_Text, string p_Key, string p_Char_Equals, string p_Char_Margin)
         {
+            return this.SelectForDictionary(this._KeyValue.KeyValue_Decode(p_Text, p_Char_Equals, p_Char_Margin, false), p_Key);
+        }
+
+        /// <summary>
+        /// Looks p_Key up in decoded entries; shared by SelectForText and SelectForFile.
+        /// </summary>
+        private string[] SelectForDictionary(Dictionary<string, object> p_Dictionary, string p_Key)
+        {
             string[] reValue = null;
 
-            Dictionary<string, object> dict = this._KeyValue.KeyValue_Decode(p_Text, p_Char_Equals, p_Char_Margin, false);
             NameValueCollection nvc = new NameValueCollection();
             // Array values are joined with a tab here and split on the tab again below. A value
             // that itself holds a tab therefore comes back as several elements.
-            this._KeyValue.Convert____KV_to_NV(dict, nvc, "\t");
+            this._KeyValue.Convert____KV_to_NV(p_Dictionary, nvc, "\t");
 
             if (nvc == null)
             {
