@@ -29,6 +29,8 @@ namespace Systems.Tests
             Assert.Equal("<a<b>>", _Text.ChooseOuter("x<a<b>>y", "<", ">"));
             Assert.Equal("a<b>", _Text.ChooseInner("x<a<b>>y", "<", ">"));
             Assert.Equal("ab", _Text.RemoveXmlTag_All("<p>a</p><p>b</p>"));
+            Assert.Equal("<b>x</b>", _Text.RemoveXmlTag_Outermost("<a><b>x</b></a>"));
+            Assert.Equal("plain text", _Text.RemoveXmlTag_Outermost("plain text"));
             Assert.Equal("a1", _Text.TrimRight__ToText(_Text.TrimLeft___ToText("--a1!!", true), true));
         }
 
@@ -86,6 +88,21 @@ namespace Systems.Tests
             Assert.Equal(new[] { "three", "two", "one" }, ReadAll(_BufferReader.Read));
             _BufferReader.Reset(Stream.Order.Ascending);
             Assert.Equal(new[] { "one", "two", "three" }, ReadAll(_BufferReader.Read));
+
+            // A new buffer read forwards after a backward one, and arrays used again or by a
+            // second reader, are read as written.
+            byte[] _Buffer = Bytes("x;-y"), _Separator = Bytes(";-");
+            _BufferReader.Reset(Stream.Order.Ascending, _Buffer, _Separator);
+            _BufferReader.Reset(Stream.Order.Descending);
+            Assert.Equal(new[] { "y", "x" }, ReadAll(_BufferReader.Read));
+            Stream.BufferReader _Second = new Stream.BufferReader();
+            _Second.Reset(Stream.Order.Descending, _Buffer, _Separator);
+            Assert.Equal(new[] { "y", "x" }, ReadAll(_Second.Read));
+            Assert.Equal(Bytes("x;-y"), _Buffer);
+            _BufferReader.Reset(Stream.Order.Descending, Bytes("p//q"), Bytes("//"));
+            _BufferReader.Reset(Stream.Order.Ascending, Bytes("m//n"), Bytes("//"));
+            _BufferReader.Reset(Stream.Order.Descending);
+            Assert.Equal(new[] { "n", "m" }, ReadAll(_BufferReader.Read));
 
             Stream.StreamReader _StreamReader = new Stream.StreamReader();
             _StreamReader.Reset(Stream.Order.Descending, new MemoryStream(Bytes("l1\r\nl2\r\nl3")), Bytes("\r\n"));

@@ -15,8 +15,8 @@ namespace System.Global
         private static event MessageHandler Monitor;
         public static Delegate[] GetInvocationList()
         {
-            // Throws when there are no subscribers, because Monitor is then null.
-            return Monitor.GetInvocationList();
+            // With no subscribers Monitor is null, and the list is empty.
+            return Monitor == null ? new Delegate[0] : Monitor.GetInvocationList();
         }
         /// <summary> 广播消息
         /// 

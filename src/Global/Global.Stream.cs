@@ -504,7 +504,7 @@ namespace System.Global
             public byte[] _Separator = new byte[] { 13, 10 };
             /// <summary>
             /// Held reversed while reading Descending; Reset reverses it, and the separator, in
-            /// place, changing the caller's array.
+            /// place. Reset with a buffer takes copies, so the caller's arrays stay as they are.
             /// </summary>
             private byte[] _Buffer;//为顺序化时考虑的,即需要从左往右读取时用
             public byte[] _Buffer_Reverse = new byte[1024];//为Buffer反转后的临时区域
@@ -551,14 +551,14 @@ namespace System.Global
             public void Reset(Stream.Order p_ReadOrder, byte[] p_Buffer, byte[] p_Separator)
             {
                 _ReadOrder = p_ReadOrder;
-                _Buffer = p_Buffer;
-                _Separator = p_Separator;
+                _Buffer = (byte[])p_Buffer.Clone();
+                _Separator = (byte[])p_Separator.Clone();
+                _Ascending = p_ReadOrder;
                 if (p_ReadOrder == Stream.Order.Descending)
                 {
-                    _Ascending = Stream.Order.Descending;
-                    // Reverses the caller's buffer and separator in place; the caller sees the
-                    // arrays reversed afterwards.
-                    Array.Reverse(p_Buffer);
+                    // Reverses the copies, so a buffer or separator used again, or by another
+                    // reader, is still as the caller wrote it.
+                    Array.Reverse(_Buffer);
                     Array.Reverse(_Separator);
                 }
                 Reset();

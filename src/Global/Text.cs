@@ -136,6 +136,8 @@ namespace System.Global
             xf = p_Context.IndexOf(start, StringComparison.Ordinal);
             xt = p_Context.IndexOf(end, xf + start.Length) + end.Length;
             xn = p_Context.LastIndexOf(start, StringComparison.Ordinal) - xt;
+            // Text with no tag to remove, such as plain text, comes back as it is.
+            if (xn < 0) { return p_Context; }
 
             return p_Context.Substring(xt, xn);
             }

@@ -19,7 +19,7 @@ namespace System.Global
         /// </summary>
         public bool Timeout___Watching___Synch(Int32 millisecondsTimeout, Boolean exitContext)
             {
-            bool _Reported = ____Timeout__Event.WaitOne(millisecondsTimeout, exitContext);
+            ____Timeout__Event.WaitOne(millisecondsTimeout, exitContext);
 
             lock (____Timeout__Event)
                 {
@@ -28,7 +28,8 @@ namespace System.Global
                     {
                     ____Timeout__Late++;
                     }
-                bool _State = _Reported && ____Timeout__State;
+                // A report that came just after the timeout, before the lock, still counts.
+                bool _State = ____Timeout__State;
                 ____Timeout__State = false;
                 ____Timeout__Event.Reset();
                 return _State;
