@@ -20,6 +20,14 @@ namespace Systems.Tests
 
             string _Text = _KeyValue.KeyValue_Encode(_KeyValue.KeyValue_Decode("c=x&c=y&d=z", "=", "&", false), "=", "&");
             Assert.Equal("c=x&c=y&d=z", _Text);
+
+            // A "null" item stays null, in both decode forms.
+            Assert.Equal(new[] { "1", null }, _KeyValue.KeyValue_Decode("a=1&a=null&b=3", "=", "&", false)["a"]);
+            Dictionary<string, object> _Filled = new Dictionary<string, object>();
+            _KeyValue.KeyValue_Decode("a=1&a=null", _Filled, "=", "&", false);
+            Assert.Equal(new[] { "1", null }, _Filled["a"]);
+
+            Assert.Equal("n=1&n=2", _KeyValue.KeyValue_Encode(new Dictionary<string, object> { { "n", new[] { 1, 2 } } }, "=", "&"));
         }
 
         [Fact]
@@ -45,6 +53,13 @@ namespace Systems.Tests
 
             // A nested array is kept whole, as its raw text.
             Assert.Equal(new object[] { "[1,2]", "[3,4]" }, _KeyValue.Json_Decode("{\"m\":[[1,2],[3,4]]}")["m"]);
+
+            // Text that only begins with a bracket is plain text, and the keys after it are kept.
+            Dictionary<string, object> _Bracket = _KeyValue.Json_Decode("{\"a\":\"[x\",\"b\":2}");
+            Assert.Equal("[x", _Bracket["a"]);
+            Assert.Equal(2m, _Bracket["b"]);
+
+            Assert.Equal("1\t2", _KeyValue.Convert____Dictionary_To_NameValueCollection(_KeyValue.Json_Decode("{\"a\":[1,2]}"), "\t")["a"]);
         }
 
         [Fact]

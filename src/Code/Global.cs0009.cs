@@ -27,6 +27,8 @@ namespace System.Code {
 		///<summary>构建1个表单</summary>
 		public byte[] FormDataBuffer(string p_Boundary, Dictionary<string, object>[] p_Part) {
 			Stream _Stream = this.FormDataEncode(p_Boundary, p_Part);
+			// No parts: an empty body.
+			if (_Stream == null) return new byte[0];
 			_Stream.Position = 0;
 			byte[] buffer = new byte[_Stream.Length];
 			_Stream.Read(buffer, 0, buffer.Length);

@@ -105,14 +105,14 @@ namespace System.Code
 
                     for (int i = 0; i < temp_Array_List.Length; i++)
                     {
-                        // A null item left by an empty array slot makes GetType throw here.
-                        if (temp_Array_List[i].GetType() == typeof(Dictionary<string, object>))
+                        // A null item, such as a "null" word, stays null.
+                        if (temp_Array_List[i] is Dictionary<string, object>)
                         {
                             //【键值对列表】键 可能会有的情况:key1地址|key2地址|key3地址   [到最后一层-才会]
                             temp_Array[i] = Tree_Encode(
                               temp_Array_List[i] as Dictionary<string, object>, p_Char_Equals, p_Char_Margin, false, null);
                         }
-                        else
+                        else if (temp_Array_List[i] != null)
                         {
                             // Decimal items come back as their ToString text, so decoded numbers
                             // end up as strings in the array.
@@ -170,12 +170,12 @@ namespace System.Code
 
                     for (int i = 0; i < temp_Array_List.Length; i++)
                     {
-                        if (temp_Array_List[i].GetType() == typeof(Dictionary<string, object>))
+                        if (temp_Array_List[i] is Dictionary<string, object>)
                         {
                             //【键值对列表】键 可能会有的情况:key1地址|key2地址|key3地址   [到最后一层-才会]
                             temp_Array[i] = Tree_Encode(temp_Array_List[i] as Dictionary<string, object>, p_Char_Equals, p_Char_Margin, false, null);
                         }
-                        else
+                        else if (temp_Array_List[i] != null)
                         {
                             temp_Array[i] = temp_Array_List[i].ToString();
                         }
@@ -213,7 +213,7 @@ namespace System.Code
                     if (temp_Arrays.Value is Array)
                     {
                         //更新 "temp" 值为 :键值对"列表"形式
-                        KeyValue_Arrays(temp_Arrays.Key, temp_Arrays.Value as object[], temp_StringBuilder, p_Char_Equals, p_Char_Margin);
+                        KeyValue_Arrays(temp_Arrays.Key, temp_Arrays.Value as Array, temp_StringBuilder, p_Char_Equals, p_Char_Margin);
                     }
                     else
                     {
@@ -247,12 +247,11 @@ namespace System.Code
         /// <param name="out_StringBuilder"></param>
         /// <param name="p_Char_Equals"></param>
         /// <param name="p_Char_Margin"></param>
-        public void KeyValue_Arrays(string p_Key, object[] in_Array, StringBuilder out_StringBuilder, string p_Char_Equals, string p_Char_Margin)
+        public void KeyValue_Arrays(string p_Key, Array in_Array, StringBuilder out_StringBuilder, string p_Char_Equals, string p_Char_Margin)
         {
             foreach (var temp_Row in in_Array)
             {
-                // A cast to object[] gives null for arrays of value types, so only reference-type
-                // arrays reach this loop; other arrays throw here.
+                // Any array is taken, value-type arrays such as int[] too.
                 out_StringBuilder.Append(p_Char_Margin + p_Key + p_Char_Equals + temp_Row);
             }
         }
@@ -780,9 +779,9 @@ namespace System.Code
         private void Array_Encode<T>(T[] p_Array, string p_Char_Equals, string p_Char_Margin, bool p_Summary, string p_Format, int p_Level, StringBuilder out_StringBuilder)
         {
             bool Is_NumberList = false;
-            // Only the first item decides whether the array counts as numbers. In a mixed object[]
-            // whose first item is a number, every later item is written with ToString, with no
-            // quotes around strings.
+            // The first item decides whether the array counts as numbers. In a mixed object[]
+            // whose first item is a number, later items that are not numbers (text, bools, nulls,
+            // objects) are still written by their own kind below.
             if (p_Array[0] is int
               || p_Array[0] is uint
               || p_Array[0] is long
@@ -813,7 +812,7 @@ namespace System.Code
                 if (p_Format != null)
                     out_StringBuilder.Append(GetText_From_TabChar(p_Format, p_Level + 1));
 
-                if (Is_NumberList)
+                if (Is_NumberList && p_Array[i] is ValueType && !(p_Array[i] is Boolean))
                 {
                     if (p_Summary)
                     {
@@ -1055,8 +1054,8 @@ namespace System.Code
                             }
                             else
                             {//去掉无用的-号
-                                // Removes blanks and '-' marks from both ends before the number
-                                // test, so a leading minus sign is lost; "-5" is stored as 5.
+                                // Removes blanks and marks from both ends before the number
+                                // test; '-' stops the left trim, so "-5" is stored as -5.
                                 tempArrayValue[i] = Text.TrimLeft___ToText(Text.TrimRight__ToText(tempArrayValue[i], true), true, new char[] { '-' });
 
                                 // Scalars are tested in this order: null word, then decimal, then
@@ -1313,7 +1312,7 @@ namespace System.Code
                 //获取换行符的位置
                 if (m_Func_Matches_Brackets_Type == "\"")
                 {
-                    if (m_Func_Matche_Val_Bin_Index < p_TxT.Length)
+                    if (m_Func_Matche_Val_Bin_Index + 1 < p_TxT.Length)
                     {
                         // Looks one character past the opening quote so that a quoted value
                         // holding bracket text, such as "[..]" or "{..}", is matched as a whole up
@@ -1358,6 +1357,14 @@ namespace System.Code
                 {
                     m_Func_Matches_LeftCharTotal = 0;
                     m_Func_Matche_Margin__Index = Text.GetSpouse(p_TxT, m_Func_Matches_Brackets_Type, m_Func_Matches_BracketsRight, StringComparison.Ordinal, m_Func_Matche_Val_Bin_Index + m_Func_Matches_Brackets_Type.Length, p_TxT.Length, ref m_Func_Matches_LeftCharTotal);
+                    // A quoted value that only begins with a bracket, such as "[x", has no bracket
+                    // and quote pair to end it; it is then paired as plain quoted text.
+                    if (m_Func_Matche_Margin__Index == -1 && (m_Func_Matches_Brackets_Type == "\"[" || m_Func_Matches_Brackets_Type == "\"{"))
+                    {
+                        m_Func_Matches_Brackets_Type = "\"";
+                        m_Func_Matches_BracketsRight = "\"";
+                        m_Func_Matche_Margin__Index = Text.GetSpouse(p_TxT, m_Func_Matches_Brackets_Type, m_Func_Matches_BracketsRight, StringComparison.Ordinal, m_Func_Matche_Val_Bin_Index + m_Func_Matches_Brackets_Type.Length, p_TxT.Length, ref m_Func_Matches_LeftCharTotal);
+                    }
 
                     // No matching closing mark was found, so the loop stops and the rest of the
                     // text is dropped without a key being reported.
@@ -1408,8 +1415,8 @@ namespace System.Code
                         if (p_Wipe_Noise)
                         {
                             // With noise wiping on, only plain unbracketed values have surrounding
-                            // blanks and '-' marks trimmed; quoted and bracketed values are kept
-                            // as written.
+                            // blanks and marks trimmed ('-' stops the left trim, so a minus sign
+                            // stays); quoted and bracketed values are kept as written.
                             m_Func_Matche_Value_____ = Text.TrimLeft___ToText(Text.TrimRight__ToText(m_Func_Matche_Value_____, true), true, new char[] { '-' });
                         }
                     }
@@ -1537,9 +1544,8 @@ namespace System.Code
                     if (temp_key.Value is Array)
                     {
                         temp_stringBuilder.Remove(0, temp_stringBuilder.Length);
-                        // Only string[] values are joined; other array types give null through
-                        // "as" and fail inside the join.
-                        Convert____Array_to_Line(temp_key.Value as string[], p_Array_Separator, temp_stringBuilder);//只下一级的数组
+                        // Any array is joined by its items' text, Json_Decode's object[] too.
+                        Convert____Array_to_Line(temp_key.Value as Array, p_Array_Separator, temp_stringBuilder);//只下一级的数组
 
                         out_NV[temp_key.Key.ToString()] = temp_stringBuilder.ToString();
                     }
@@ -1552,14 +1558,14 @@ namespace System.Code
                 }
             }
         }
-        public void Convert____Array_to_Line(string[] p_Temp_List, string p_Array_Separator, StringBuilder temp_StringBuilder)
+        public void Convert____Array_to_Line(Array p_Temp_List, string p_Array_Separator, StringBuilder temp_StringBuilder)
         {
             for (int i = 0; i < p_Temp_List.Length; i++)
             {
                 // Each item gets a separator in front, and the first one is removed below.
                 // Example: ["a","b"] with ";" gives ";a;b", then "a;b".
                 temp_StringBuilder.Append(p_Array_Separator);
-                temp_StringBuilder.Append(p_Temp_List[i]);
+                temp_StringBuilder.Append(p_Temp_List.GetValue(i));
             }
 
             // The removal assumes the builder was empty before the call; the caller clears it
@@ -1577,9 +1583,8 @@ namespace System.Code
         public void UrlEncode(string in_Text, StringBuilder out_StringBuilder, Encoding p_Encoding)
         {
             // BitConverter writes bytes as uppercase hex pairs joined by "-". Putting "%" in front
-            // and replacing each "-" gives "%41%42" for "AB", but for empty input the result is a
-            // lone "%".
-            out_StringBuilder.Append("%");
+            // and replacing each "-" gives "%41%42" for "AB"; empty input writes nothing.
+            if (in_Text.Length > 0) out_StringBuilder.Append("%");
             //把网站名称打包成 负载数据包 (String to Byte)
             out_StringBuilder.Append(BitConverter.ToString(p_Encoding.GetBytes(in_Text)).Replace("-", "%"));
         }
