@@ -3,9 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Http;
 using Xunit;
 
@@ -27,9 +31,10 @@ namespace Systems.Tests
 
         /// <summary>
         /// A raw server on 127.0.0.1 for responses the library's own server can't send: it reads
-        /// one request per connection and writes the bytes p_Answer gives for its path.
+        /// one request per connection and writes the bytes p_Answer gives for its path, then
+        /// holds the connection p_Stall milliseconds before it closes it.
         /// </summary>
-        static TcpListener RawServer(Func<string, byte[]> p_Answer)
+        static TcpListener RawServer(Func<string, byte[]> p_Answer, int p_Stall = 0)
         {
             TcpListener _Listener = new TcpListener(IPAddress.Loopback, 0);
             _Listener.Start();
@@ -46,6 +51,7 @@ namespace Systems.Tests
                             while (!_Head.EndsWith("\r\n\r\n")) { _Head += (char)_Stream.ReadByte(); }
                             byte[] _Bytes = p_Answer(_Head.Split(' ')[1]);
                             _Stream.Write(_Bytes, 0, _Bytes.Length);
+                            Thread.Sleep(p_Stall);
                         }
                     }
                 }
@@ -106,6 +112,47 @@ namespace Systems.Tests
             Assert.Equal("zipped text", new StreamReader(_Client.Http_Get(1, 5000, 5000, 5000, At(_Listener, "/gzip"))).ReadToEnd());
             Assert.Equal("deflated text", new StreamReader(_Client.Http_Get(1, 5000, 5000, 5000, At(_Listener, "/deflate"))).ReadToEnd());
             Assert.Equal("hello, world", new StreamReader(_Client.Http_Get(1, 5000, 5000, 5000, At(_Listener, "/chunked"))).ReadToEnd());
+            _Listener.Stop();
+        }
+
+        [Fact]
+        public void Failed_Reads_Give_Null()
+        {
+            // A head that stops coming ends at the receive timeout.
+            TcpListener _Stalled = RawServer(p_Path => Ascii("HTTP/1.1 200 OK\r\n"), 10000);
+            Task<Stream> _Get = Task.Run(() => new HttpClient().Http_Get(1, 2000, 2000, 300, At(_Stalled, "/")));
+            Assert.True(_Get.Wait(5000));
+            Assert.Null(_Get.Result);
+            _Stalled.Stop();
+
+            // A bad chunk size is a failure, not a short body.
+            TcpListener _Listener = RawServer(p_Path => Ascii("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n5\r\nhello\r\nzz\r\n"));
+            Assert.Null(new HttpClient().Http_Get(1, 2000, 2000, 2000, At(_Listener, "/")));
+            _Listener.Stop();
+        }
+
+        [Fact]
+        public void Https_Get_From_A_Server_Without_Tls10()
+        {
+            X509Certificate _Certificate = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "test.pfx"), "test");
+            TcpListener _Listener = new TcpListener(IPAddress.Loopback, 0);
+            _Listener.Start();
+            Task.Run(() =>
+            {
+                using (TcpClient _Tcp = _Listener.AcceptTcpClient())
+                using (SslStream _Ssl = new SslStream(_Tcp.GetStream()))
+                {
+                    _Ssl.AuthenticateAsServer(_Certificate, false, SslProtocols.Tls12, false);
+                    StreamReader _Reader = new StreamReader(_Ssl);
+                    while (_Reader.ReadLine() != "") { }
+                    byte[] _Answer = Ascii("HTTP/1.1 200 OK\r\nContent-Length: 6\r\n\r\ntls1.2");
+                    _Ssl.Write(_Answer, 0, _Answer.Length);
+                }
+            });
+            HttpClient _Client = new HttpClient();
+            _Client.SslValidation = (p_Sender, p_Certificate, p_Chain, p_Errors) => true;
+            Stream _Body = _Client.Http_Get(1, 5000, 5000, 5000, new Uri("https://127.0.0.1:" + (_Listener.LocalEndpoint as IPEndPoint).Port + "/"));
+            Assert.Equal("tls1.2", new StreamReader(_Body).ReadToEnd());
             _Listener.Stop();
         }
 

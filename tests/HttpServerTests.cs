@@ -78,6 +78,7 @@ namespace Systems.Tests
                 }, false));
             Assert.Equal("AAAA\r\n\r\nBBBB", _Seen.Form["field1"]);
             Assert.Equal("a.txt", _Seen.File["upload"].FileName);
+            Assert.Equal("application/octet-stream", _Seen.File["upload"].ContentType);
 
             string _Saved = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             _Seen.File["upload"].SaveAs(_Saved);
@@ -118,6 +119,44 @@ namespace Systems.Tests
             HttpCookieParser _Parser = null;
             new HttpCore().ParseCookie_of_Response("sid=abc", ref _Parser, new Uri("http://127.0.0.1/"));
             Assert.Equal("abc", _Parser[".127.0.0.1"]["/"]["sid"]["value"]);
+            // A value may hold '=', as padded Base64 does.
+            new HttpCore().ParseCookie_of_Response("tok=YQ==; path=/", ref _Parser, new Uri("http://127.0.0.1/"));
+            Assert.Equal("YQ==", _Parser[".127.0.0.1"]["/"]["tok"]["value"]);
+        }
+
+        [Fact]
+        public void Handler_Fault_Gives_A_Bare_500()
+        {
+            using (TestServer _Server = new TestServer(p_Context => { throw new InvalidOperationException("inner detail <b>"); }))
+            {
+                HttpClient _Client = new HttpClient();
+                string _Body = new StreamReader(_Client.Http_Get(1, 5000, 5000, 5000, _Server.Uri("/"))).ReadToEnd();
+                Assert.Equal("500", _Client.Response_Header_Object["http__code"]);
+                Assert.Equal("<h1>500 Internal Server Error</h1>", _Body);
+            }
+        }
+
+        [Fact]
+        public void Server_Side_Close_Raises_OnConnect_End()
+        {
+            Listener.Context _Open = null;
+            ManualResetEvent _Ended = new ManualResetEvent(false);
+            using (TestServer _Server = new TestServer(p_Context =>
+            {
+                _Open = p_Context;
+                TestServer.Answer(p_Context, "ok");
+                return null;
+            }))
+            {
+                _Server.Listener.OnConnect_End += p_Context => _Ended.Set();
+                HttpClient _Client = new HttpClient();
+                _Client.Attribute__Keep_Alive = true;
+                _Client.Http_Get(1, 5000, 5000, 5000, _Server.Uri("/"));
+                Thread.Sleep(100);
+                _Open.RemoteSocket.Close();
+                Assert.True(_Ended.WaitOne(5000));
+                _Client.CloseConnection();
+            }
         }
 
         [Fact]
@@ -170,6 +209,13 @@ namespace Systems.Tests
                 _Client.SslValidation = (p_Sender, p_Certificate, p_Chain, p_Errors) => true;
                 Stream _Body = _Client.Http_Get(1, 5000, 5000, 5000, new Uri("https://127.0.0.1:" + _Server.Port + "/"));
                 Assert.Equal("secure", new StreamReader(_Body).ReadToEnd());
+
+                // A client that never starts its handshake is let go after the 10 s timeout.
+                using (TcpClient _Silent = new TcpClient("127.0.0.1", _Server.Port))
+                {
+                    _Silent.ReceiveTimeout = 20000;
+                    Assert.Equal(0, _Silent.GetStream().Read(new byte[16], 0, 16));
+                }
             }
         }
     }

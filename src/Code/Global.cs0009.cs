@@ -143,13 +143,18 @@ namespace System.Code {
 
 				// v3={"Content-Disposition: form-data; name=\"file1\"";
 
-				v3 = this._Text.Cleave(v3, this._New_Line, StringComparison.OrdinalIgnoreCase, v3.Length)[0];
+				string[] v4 = this._Text.Cleave(v3, this._New_Line, StringComparison.OrdinalIgnoreCase, v3.Length);
+				v3 = v4[0];
 
 				// v3= Content-Disposition: form-data; name="file1"
 				// v3= Content-Disposition: form-data; name="file1"; filename="data.dat"
 
 				DI = this._KeyValue.KeyValue_Decode(v3, "=", ";", true);
 				Items.Add(DI);
+
+				// A part's own Content-Type line, as a file part has, is kept under "content-type".
+				for (int i_v4 = 1; i_v4 < v4.Length; i_v4++)
+					if (v4[i_v4].StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase)) DI["content-type"] = v4[i_v4].Substring("Content-Type:".Length).Trim();
 
 				// 参考 new line
 				len = (Buffer.Length - v2[1][0] - this._New_Line.Length);

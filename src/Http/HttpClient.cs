@@ -243,7 +243,8 @@ namespace System.Http
 				X509CertificateCollection xTrustCertificateCollection=xStore.Certificates;
 				//
 				SslStream xSslStream=new SslStream(_Stream,false,this.SslValidation,null);
-				xSslStream.AuthenticateAsClient(p_Uri____________.Host,xTrustCertificateCollection,SslProtocols.Tls,false);
+				// None lets the system choose its secure protocols (TLS 1.2 and later), not TLS 1.0 alone
+				xSslStream.AuthenticateAsClient(p_Uri____________.Host,xTrustCertificateCollection,SslProtocols.None,false);
 				//
 				if(xSslStream.IsAuthenticated)
 				{
@@ -315,7 +316,7 @@ namespace System.Http
 				{
 					xReadLenth=p_Stream_Server.Read(xBuffer,xReadLength,xRemainSize);
 				}
-				catch{}
+				catch{xReadLenth=0;}
 			}
 			//
 			if(xReadLength>0) {return xReadLength+4;}
@@ -338,13 +339,13 @@ namespace System.Http
 			}
 			//
 			_Response_Header_Object=_HttpCore.ParseHeader(p_Uri,false,_Response_Header_String,ref _Response_Cookie_Object,ref _Cookie_Request);
-			this._Response_Header_Object.Header_Length=xLength_of_head;
 			//
 			if(_Response_Header_Object==null || _Response_Header_Object.Count==0)
 			{
 				this.CloseConnection();
 				return -1;
 			}
+			this._Response_Header_Object.Header_Length=xLength_of_head;
 			//
 			if(_Response_Header_Object["http__code"]=="100")
 			{
@@ -391,7 +392,7 @@ namespace System.Http
 					{
 						CloseStream(xSaveStream);
 					}
-					return xLength;
+					return -1;
 				}
 			}
 			else
@@ -417,7 +418,7 @@ namespace System.Http
 					{
 						CloseStream(xSaveStream);
 					}
-					return xLength;
+					return -1;
 				}
 			}
 			//
@@ -662,7 +663,7 @@ namespace System.Http
 			//
 			xStream_Receive=new MemoryStream();
 			//
-			if(this.PullData(xStream,xStream_Receive,p_Uri)==-1)
+			if(this.PullData(xStream,xStream_Receive,p_Uri)<0)
 			{
 				//
 				if(p_TryAgain) 

@@ -128,7 +128,8 @@ namespace System.Http
             if (index == -1)
             { index = p_COOKIE.Length; }
             NAME_VALUE = p_COOKIE.Substring(0, index);
-            SingleSec = NAME_VALUE.Trim().Split('=');
+            // Only the first '=' ends the name; a value may hold more, as padded Base64 does.
+            SingleSec = NAME_VALUE.Trim().Split(new char[] { '=' }, 2);
             if (SingleSec.Length != 2)
             { return "";  }
             Name = SingleSec[0].Trim();
@@ -325,17 +326,10 @@ namespace System.Http
                 {
                     TcpTransfer(p_Context , true);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string Exception = GetText_From_Exception(ex, "", "");
-                    string crlf = "\r\n";
-                    Exception = Exception.Replace(crlf, "<br />");
-                    string ch = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ";
-                    for (int i = 0; i < ch.Length; i++)
-                    {
-                        Exception = Exception.Replace(ch[i] + ":\\", "");
-                    }
-                    HttpPacket ExceptionPacket = new HttpPacket("500 Internal server error", "text/html", this.Encoding.GetBytes("<h1>500 Internal Server Error<br />" + Exception + "</h1>"));
+                    // The client learns only that the request failed, not the fault's text or stack.
+                    HttpPacket ExceptionPacket = new HttpPacket("500 Internal server error", "text/html", this.Encoding.GetBytes("<h1>500 Internal Server Error</h1>"));
                     try
                     { this.PushData(p_Context.RemoteStream, ExceptionPacket, false); }
                     catch
@@ -562,7 +556,7 @@ namespace System.Http
                     if (Tmp[i].ContainsKey("filename"))
                     {
                         HttpFile NameValueStream = new HttpFile();
-                        NameValueStream.SetAugrment(Tmp[i]["filename"].ToString(), Tmp[i]["entity"] as System.IO.Stream);
+                        NameValueStream.SetAugrment(Tmp[i]["filename"].ToString(), Tmp[i]["entity"] as System.IO.Stream, Tmp[i].ContainsKey("content-type") ? Tmp[i]["content-type"].ToString() : "");
                         Form_Files.AddFile(Tmp[i]["name"].ToString(), NameValueStream);
                     }
                     else

@@ -41,14 +41,16 @@ namespace System.Http
         public void SaveAs(string filename)
         {
             _InputStream.Position = 0;
-            Stream _FileStream = File.Create(filename);
-            StreamSaveAs(_InputStream, _FileStream, 0, false, 0);
-            _FileStream.Close();
+            using (Stream _FileStream = File.Create(filename))
+            {
+                StreamSaveAs(_InputStream, _FileStream, 0, false, 0);
+            }
         }
-        public void SetAugrment(string p_FileName, Stream p_InputStream)
+        public void SetAugrment(string p_FileName, Stream p_InputStream, string p_ContentType = "")
         {
             _FileName = p_FileName;
             _InputStream = p_InputStream;
+            _ContentType = p_ContentType;
         }
     }
 }

@@ -34,9 +34,10 @@ namespace System.Http
             {
                 _InputStream.Seek(-_Header.Content_Length, SeekOrigin.End);
             }
-            Stream _FileStream = File.Create(filename);
-            StreamSaveAs(_InputStream, _FileStream, 0, false, 0);
-            _FileStream.Close();
+            using (Stream _FileStream = File.Create(filename))
+            {
+                StreamSaveAs(_InputStream, _FileStream, 0, false, 0);
+            }
         }
         #endregion
     }

@@ -75,7 +75,11 @@ namespace System.Http
             _Socket_Server.Listen(p_BACK);
             System.Net.Sockets.SocketAsyncEventArgs e = new SocketAsyncEventArgs();
             e.Completed += new EventHandler<SocketAsyncEventArgs>(Accept_Completed);
-            _Socket_Server.AcceptAsync(e);
+            // A client already waiting is accepted at once, and Completed is then not raised.
+            if (!_Socket_Server.AcceptAsync(e))
+            {
+                Accept_Completed(_Socket_Server, e);
+            }
         }
         /// <summary> 异步请参考 http://msdn.microsoft.com/zh-cn/library/system.net.sockets.socket.acceptasync.aspx
         /// </summary>
@@ -84,6 +88,14 @@ namespace System.Http
         void Accept_Completed(Object sender, System.Net.Sockets.SocketAsyncEventArgs e)
         {
             if (_Socket_Server == null) return;
+            // A failed accept has no socket to serve; as in AcceptCallBack, the next client is
+            // still taken.
+            if (e.SocketError != SocketError.Success)
+            {
+                try { _Socket_Server.BeginAccept(new AsyncCallback(AcceptCallBack), null); }
+                catch { }
+                return;
+            }
             Socket _Socket;
             try
             {
@@ -110,6 +122,10 @@ namespace System.Http
             }
             catch (Exception)
             {
+                // A failed accept drops that client only: the next one is still taken, unless
+                // Listen_End has closed the socket.
+                try { _Socket_Server.BeginAccept(new AsyncCallback(AcceptCallBack), null); }
+                catch { }
                 return;
             }
             _Socket_Server.BeginAccept(new AsyncCallback(AcceptCallBack), null);
@@ -146,9 +162,10 @@ namespace System.Http
                 _Stream = new SslStream(p_RemoteStream);
                 // TLS 1.0, 1.1 (768) and 1.2 (3072); the latter two have no named members in .NET 4.0
                 SslProtocols _Protocols = SslProtocols.Tls | (SslProtocols)768 | (SslProtocols)3072;
-                _Stream.AuthenticateAsServer(p_X509Certificate, false, _Protocols, true);
+                // The timeouts hold for the handshake too, so a client that sends nothing is let go.
                 _Stream.ReadTimeout = 10000;
                 _Stream.WriteTimeout = 10000;
+                _Stream.AuthenticateAsServer(p_X509Certificate, false, _Protocols, true);
             }
             catch (Exception)
             {
@@ -273,8 +290,13 @@ namespace System.Http
                 Context _Context = ar.AsyncState as Context;
                 try
                 {
+                    // The socket was closed while the read was pending: the read is ended and the
+                    // disconnect reported, as when the client closes.
                     if (!_Context.RemoteSocket.Connected)
                     {
+                        _Context.RemoteStream.EndRead(ar);
+                        _Context.RemoteSocket.Close();
+                        this.SpringEvent(onConnect_End, _Context);
                         return;
                     }
 
