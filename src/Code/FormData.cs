@@ -104,72 +104,72 @@ namespace System.Code {
 
 			// new byte[] { 0x0d, 0x0a, 0x0d, 0x0a }=new byte[] { 13, 10, 13, 10 }=="\r\n\r\n"
 
-			byte[] boundaryResults = new byte[] { 13, 10, 13, 10 };
+			byte[] headEnd = new byte[] { 13, 10, 13, 10 };
 
 			byte[] boundaryText = this._KeyValue.Encoding.GetBytes("--" + p_Boundary);
 
-			int[][] v1 = _Stream.Buffer_Cleave(p_Buffer, boundaryText, false);
+			int[][] parts = _Stream.Buffer_Cleave(p_Buffer, boundaryText, false);
 
 			byte[] Buffer = null;
 
-			int[][] v2 = null;
+			int[][] sections = null;
 
-			string v3 = "";
+			string head = "";
 
 			int len = 0;
 
-			Dictionary<string, Object> DI = null;
+			Dictionary<string, Object> Part = null;
 
 			Stream _stream = null;
 
 			//跳过第1个和最后1个
 
-			for (int i_v1 = v1.Length - 1, j_v1 = 1; j_v1 < i_v1; j_v1++) {
+			for (int last_Part = parts.Length - 1, i_Part = 1; i_Part < last_Part; i_Part++) {
 				// Segments between boundaries; the first and last segments (preamble and trailing
 				// "--") are skipped by the loop bounds.
-				Buffer = new byte[v1[j_v1][1]];
+				Buffer = new byte[parts[i_Part][1]];
 
-				System.Buffer.BlockCopy(p_Buffer, v1[j_v1][0], Buffer, 0, v1[j_v1][1]);
+				System.Buffer.BlockCopy(p_Buffer, parts[i_Part][0], Buffer, 0, parts[i_Part][1]);
 
-				v2 = this._Stream.Buffer_Cleave(Buffer, boundaryResults, false);
+				sections = this._Stream.Buffer_Cleave(Buffer, headEnd, false);
 
-				// (int[][])v2 碎片
-				// (int[][])v2[0] 属性 分割
-				// (int[][])v2[1] 属性值 开头: the content runs from there to the end, less the trailing CRLF
+				// (int[][])sections 碎片
+				// (int[][])sections[0] 属性 分割
+				// (int[][])sections[1] 属性值 开头: the content runs from there to the end, less the trailing CRLF
 
-				v3 = this._KeyValue.Encoding.GetString(Buffer, v2[0][0], v2[0][1]);
+				head = this._KeyValue.Encoding.GetString(Buffer, sections[0][0], sections[0][1]);
 
-				v3 = v3.Trim();
+				head = head.Trim();
 
-				// v3={"Content-Disposition: form-data; name=\"file1\"";
+				// head={"Content-Disposition: form-data; name=\"file1\"";
 
-				string[] v4 = this._Text.Cleave(v3, this._New_Line, StringComparison.OrdinalIgnoreCase, v3.Length);
-				v3 = v4[0];
+				string[] headLines = this._Text.Cleave(head, this._New_Line, StringComparison.OrdinalIgnoreCase, head.Length);
+				head = headLines[0];
 
-				// v3= Content-Disposition: form-data; name="file1"
-				// v3= Content-Disposition: form-data; name="file1"; filename="data.dat"
+				// head= Content-Disposition: form-data; name="file1"
+				// head= Content-Disposition: form-data; name="file1"; filename="data.dat"
 
-				DI = this._KeyValue.KeyValue_Decode(v3, "=", ";", true);
-				Items.Add(DI);
+				Part = this._KeyValue.KeyValue_Decode(head, "=", ";", true);
+				Items.Add(Part);
 
 				// A part's own Content-Type line, as a file part has, is kept under "content-type".
-				for (int i_v4 = 1; i_v4 < v4.Length; i_v4++)
-					if (v4[i_v4].StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase)) DI["content-type"] = v4[i_v4].Substring("Content-Type:".Length).Trim();
+				for (int i_Line = 1; i_Line < headLines.Length; i_Line++)
+					if (headLines[i_Line].StartsWith("Content-Type:", StringComparison.OrdinalIgnoreCase)) Part["content-type"] = headLines[i_Line].Substring("Content-Type:".Length).Trim();
 
 				// 参考 new line
-				len = (Buffer.Length - v2[1][0] - this._New_Line.Length);
+				len = (Buffer.Length - sections[1][0] - this._New_Line.Length);
 				if (len < 0) len = 0;
 
 				// 判断是否为文件
-				if (DI.ContainsKey("filename")) {
+				if (Part.ContainsKey("filename")) {
 					_stream = CreateStream(System.Global.CacheBase.Cache_Type.Memory);
 
-					_stream.Write(Buffer, v2[1][0], len);
+					_stream.Write(Buffer, sections[1][0], len);
 					_stream.Position = 0;
-					DI["entity"] = _stream;
+					Part["entity"] = _stream;
 				}
 				else {
-					DI["entity"] = this._KeyValue.Encoding.GetString(Buffer, v2[1][0], len);
+					Part["entity"] = this._KeyValue.Encoding.GetString(Buffer, sections[1][0], len);
 				}
 			} //End For
 

@@ -27,12 +27,12 @@ namespace System.Form
         {
             // The arc sizes are the full ellipse width and height, not radii. For example, 50 x 50
             // gives corners with a radius of 25.
-            int c = WinAPI.CreateRoundRectangleRegion(0, 0, args_Width, args_Height, args_ArcWidth, args_ArcHeight); //创建矩形的句柄
+            int _Region = WinAPI.CreateRoundRectangleRegion(0, 0, args_Width, args_Height, args_ArcWidth, args_ArcHeight); //创建矩形的句柄
             // After SetWindowRgn succeeds the system owns the region, so it is freed here only
             // when the call fails.
-            if (WinAPI.SetWindowRegion(args_Handle, c, true) == 0) //设置窗体的区域, 使之生成圆角矩形
+            if (WinAPI.SetWindowRegion(args_Handle, _Region, true) == 0) //设置窗体的区域, 使之生成圆角矩形
             {
-                WinAPI.DeleteObject(c); //释放矩形的资源
+                WinAPI.DeleteObject(_Region); //释放矩形的资源
             }
         }
 

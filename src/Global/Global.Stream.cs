@@ -117,10 +117,10 @@ namespace System.Global
             {
                 // In the reverse search p_Start is the last byte of a candidate match, and bytes
                 // are compared from there backwards.
-                long _IniciaLimit = p_Parent.Length - p_Count + p_Child.Length;
+                long _StartLimit = p_Parent.Length - p_Count + p_Child.Length;
                 if (p_IgnoreCase)
                 {
-                    for (long i = p_Start; i >= _IniciaLimit - 1; i--)
+                    for (long i = p_Start; i >= _StartLimit - 1; i--)
                     {
                         p_Parent.Position = i;
                         _Finded = true;
@@ -150,7 +150,7 @@ namespace System.Global
                 }
                 else
                 {
-                    for (long i = p_Start; i >= _IniciaLimit - 1; i--)
+                    for (long i = p_Start; i >= _StartLimit - 1; i--)
                     {
                         p_Parent.Position = i;
                         _Finded = true;
@@ -179,10 +179,10 @@ namespace System.Global
             {
                 // The last start from which the separator still fits before p_Count, e.g. 10 and 2
                 // give 8.
-                long _IniciaLimit = p_Count - p_Child.Length;
+                long _StartLimit = p_Count - p_Child.Length;
                 if (p_IgnoreCase)
                 {
-                    for (long i = p_Start; i <= _IniciaLimit; i++)
+                    for (long i = p_Start; i <= _StartLimit; i++)
                     {
                         p_Parent.Position = i;
                         _Finded = true;
@@ -203,7 +203,7 @@ namespace System.Global
                 }
                 else
                 {
-                    for (long i = p_Start; i <= _IniciaLimit; i++)
+                    for (long i = p_Start; i <= _StartLimit; i++)
                     {
                         p_Parent.Position = i;
                         _Finded = true;
@@ -510,7 +510,7 @@ namespace System.Global
             public byte[] _Buffer_Reverse = new byte[1024];//为Buffer反转后的临时区域
             public bool _IgnoreCase = false;
             public Stream.Order _ReadOrder = Stream.Order.Ascending;
-            private Stream.Order _Ascending = Stream.Order.Ascending;
+            private Stream.Order _Buffer_Order = Stream.Order.Ascending;
 
             public void Reset()
             {
@@ -525,20 +525,20 @@ namespace System.Global
                 _ReadOrder = p_ReadOrder;
                 if (p_ReadOrder == Stream.Order.Descending)
                 {
-                    // _Ascending records the state of the arrays so they are reversed only on a
+                    // _Buffer_Order records the state of the arrays so they are reversed only on a
                     // real change of direction.
-                    if (_Ascending == Stream.Order.Ascending)
+                    if (_Buffer_Order == Stream.Order.Ascending)
                     {
-                        _Ascending = Stream.Order.Descending;
+                        _Buffer_Order = Stream.Order.Descending;
                         Array.Reverse(_Buffer);
                         Array.Reverse(_Separator);
                     }
                 }
                 else if (p_ReadOrder == Stream.Order.Ascending)
                 {
-                    if (_Ascending == Stream.Order.Descending)
+                    if (_Buffer_Order == Stream.Order.Descending)
                     {
-                        _Ascending = Stream.Order.Ascending;
+                        _Buffer_Order = Stream.Order.Ascending;
                         Array.Reverse(_Buffer);
                         Array.Reverse(_Separator);
                     }
@@ -553,7 +553,7 @@ namespace System.Global
                 _ReadOrder = p_ReadOrder;
                 _Buffer = (byte[])p_Buffer.Clone();
                 _Separator = (byte[])p_Separator.Clone();
-                _Ascending = p_ReadOrder;
+                _Buffer_Order = p_ReadOrder;
                 if (p_ReadOrder == Stream.Order.Descending)
                 {
                     // Reverses the copies, so a buffer or separator used again, or by another

@@ -279,17 +279,17 @@ namespace System.Http
 			//
 			int xReadLength=0;
 			int xRemainSize=1;
-			int xReadLenth=0;
+			int xRead=0;
 			//
 			try
 			{
-				xReadLenth=p_Stream_Server.Read(xBuffer,xReadLength,xRemainSize);
+				xRead=p_Stream_Server.Read(xBuffer,xReadLength,xRemainSize);
 			}
 			catch{}
-			while (xReadLenth>0)
+			while (xRead>0)
 			{
 				//
-				xReadLength+=xReadLenth;
+				xReadLength+=xRead;
 				//
 				if(	   xBuffer[xReadLength-1]==(int)'\n' //10
 					&& xBuffer[xReadLength-2]==(int)'\r' //13
@@ -314,9 +314,9 @@ namespace System.Http
 				//
 				try
 				{
-					xReadLenth=p_Stream_Server.Read(xBuffer,xReadLength,xRemainSize);
+					xRead=p_Stream_Server.Read(xBuffer,xReadLength,xRemainSize);
 				}
-				catch{xReadLenth=0;}
+				catch{xRead=0;}
 			}
 			//
 			if(xReadLength>0) {return xReadLength+4;}
@@ -365,11 +365,11 @@ namespace System.Http
 		public  int PullBody(Stream p_Stream_Server,Stream p_Stream_Client,HttpHeader p_ResponseHeader,int p_ReadLength_EqualZero__HopeTryAgain)
 		{
 			Stream xSaveStream=null;
-			string xStr1="content-encoding";
-			string xStr2="transfer-encoding";
+			string xContentEncoding="content-encoding";
+			string xTransferEncoding="transfer-encoding";
 			int xLength=0;
 			//
-			if(p_ResponseHeader[xStr1]!=null && p_ResponseHeader[xStr1]!="")
+			if(p_ResponseHeader[xContentEncoding]!=null && p_ResponseHeader[xContentEncoding]!="")
 			{
 				xSaveStream=CreateStream(CacheBase.Cache_Type.Memory);
 			}
@@ -379,7 +379,7 @@ namespace System.Http
 			}
 			//
 			_Attribute__ReadLength_EqualZero__RealityCount=0;
-			if(p_ResponseHeader[xStr2]!=null && p_ResponseHeader[xStr2].ToLower()=="chunked")
+			if(p_ResponseHeader[xTransferEncoding]!=null && p_ResponseHeader[xTransferEncoding].ToLower()=="chunked")
 			{
 				//
 				try
@@ -431,14 +431,14 @@ namespace System.Http
 				return xLength;
 			}
 			//
-			if(xSaveStream.Length>0 && p_ResponseHeader[xStr1]!=null && p_ResponseHeader[xStr1]!="")
+			if(xSaveStream.Length>0 && p_ResponseHeader[xContentEncoding]!=null && p_ResponseHeader[xContentEncoding]!="")
 			{
 				Stream nStream=null;
 				xSaveStream.Position-=xLength; //为了防止个别无服务器端假设没有定义压缩,若有定义压缩,则xLength==xSaveStream.Length.若无定义压缩,则xLength==xSaveStream.Length-4.所以此处都减去xLength
 				
 				this._Compression.Cache_Size________________=this.Cache_Size________________;
 				
-				if(p_ResponseHeader[xStr1].ToLower()=="deflate")
+				if(p_ResponseHeader[xContentEncoding].ToLower()=="deflate")
 				{
 					//
 					nStream=_Compression.Deflate_DeCompress(xSaveStream);
@@ -449,7 +449,7 @@ namespace System.Http
 					CloseStream(nStream);
 					//
 				}
-				else if(p_ResponseHeader[xStr1].ToLower()=="gzip")
+				else if(p_ResponseHeader[xContentEncoding].ToLower()=="gzip")
 				{
 					//
 					nStream=_Compression.GZip_DeCompress(xSaveStream);

@@ -23,13 +23,13 @@ namespace System.Http
 
         public virtual HttpHeader ParseHeader(Uri p_Uri , bool p_TRequest_FResponse , String p_Header_String  , ref HttpCookieParser p_Cookie_Response, ref NameValueCollection p_Cookie_Request_)
         {
-            string CRLR = "\r\n";
+            string CRLF = "\r\n";
             if (Cache_Header_Object == null)
             { Cache_Header_Object= new HttpHeader(); }
             else
             { Cache_Header_Object.Clear(); }
             Cache_Header_Object.OriginalString = p_Header_String;
-            String[] SegArray = Tool_Text.Cleave(p_Header_String, CRLR, StringComparison.OrdinalIgnoreCase, p_Header_String.Length);
+            String[] SegArray = Tool_Text.Cleave(p_Header_String, CRLF, StringComparison.OrdinalIgnoreCase, p_Header_String.Length);
             if (SegArray.Length == 0)
             { return Cache_Header_Object; }
             if (SegArray[0] == "") { return Cache_Header_Object; }
@@ -546,22 +546,22 @@ namespace System.Http
                 string Form_Data_Sign = this.Tool_Text.ChooseInner(Cache_Header_Object["Content-Type"] + CRLF, "boundary=", CRLF);
                 _Stopwatch.Reset();
                 _Stopwatch.Start();
-                Dictionary<string, object>[] Tmp = this.Coder_FormData.FormDataDecode(_Cache_Entity_Buffer, Form_Data_Sign);
+                Dictionary<string, object>[] Form_Parts = this.Coder_FormData.FormDataDecode(_Cache_Entity_Buffer, Form_Data_Sign);
                 _Stopwatch.Stop();
                 Form_Fields = new NameValueCollection();
-                for (int i = 0; i < Tmp.Length; i++)
+                for (int i = 0; i < Form_Parts.Length; i++)
                 {
-                    if (Tmp[i].ContainsKey("name") == false) { continue; }
-                    if (Tmp[i].ContainsKey("entity") == false) { continue; }
-                    if (Tmp[i].ContainsKey("filename"))
+                    if (Form_Parts[i].ContainsKey("name") == false) { continue; }
+                    if (Form_Parts[i].ContainsKey("entity") == false) { continue; }
+                    if (Form_Parts[i].ContainsKey("filename"))
                     {
-                        HttpFile NameValueStream = new HttpFile();
-                        NameValueStream.SetAugrment(Tmp[i]["filename"].ToString(), Tmp[i]["entity"] as System.IO.Stream, Tmp[i].ContainsKey("content-type") ? Tmp[i]["content-type"].ToString() : "");
-                        Form_Files.AddFile(Tmp[i]["name"].ToString(), NameValueStream);
+                        HttpFile Form_File = new HttpFile();
+                        Form_File.SetAugrment(Form_Parts[i]["filename"].ToString(), Form_Parts[i]["entity"] as System.IO.Stream, Form_Parts[i].ContainsKey("content-type") ? Form_Parts[i]["content-type"].ToString() : "");
+                        Form_Files.AddFile(Form_Parts[i]["name"].ToString(), Form_File);
                     }
                     else
                     {
-                        Form_Fields.Add(Tmp[i]["name"].ToString(), Tmp[i]["entity"].ToString());
+                        Form_Fields.Add(Form_Parts[i]["name"].ToString(), Form_Parts[i]["entity"].ToString());
                     }
                 }
                 ClientReq = new HttpRequest(_Cache_Stream_TcpRaw, path, Cache_Header_Object, UrlPara_List, Form_Fields, _Cache_Cookie_Request, Form_Files, null);

@@ -244,10 +244,10 @@ namespace System.Http
             #region 多线程
             public override string ToString()
             {
-                IPEndPoint _ = _RemoteEndPoint as IPEndPoint;
+                IPEndPoint _IPEndPoint = _RemoteEndPoint as IPEndPoint;
                 string[] _IPs = (_RemoteEndPoint as IPEndPoint).Address.ToString().Split('.');
                 return _IPs[0].PadLeft(3, '0') + "." + _IPs[1].PadLeft(3, '0') + "." + _IPs[2].PadLeft(3, '0') + "." + _IPs[3].PadLeft(3, '0')
-                    + "__" + _.Port + "__" + _Birthdate.ToString("yyyy-MM-dd_HH-mm-ss_fff");
+                    + "__" + _IPEndPoint.Port + "__" + _Birthdate.ToString("yyyy-MM-dd_HH-mm-ss_fff");
             }
             #endregion
             #region 属性 - properties
