@@ -34,7 +34,7 @@ namespace System.Form
             if (e.Clicks > 1 && e.Button == MouseButtons.Left)
             {
                 //左键双击 Control.ModifierKeys为任何键都不按下时的值为0;
-                if (ModifierKeys == 0 && Form_LeftsKeyMax && this.Form_Parasitifer != null)
+                if (ModifierKeys == Keys.None && Form_LeftsKeyMax && this.Form_Parasitifer != null)
                 {
                     // Capture is released so the host form receives the system command.
                     WinAPI.ReleaseCapture();
@@ -70,7 +70,7 @@ namespace System.Form
         protected override void OnMouseUp(MouseEventArgs e)
         {
             //右键 Control.ModifierKeys为任何键都不按下时的值为0;
-            if (e.Button == MouseButtons.Right && ModifierKeys == 0 && this.Form_RightKeyMax && this.Form_Parasitifer != null)
+            if (e.Button == MouseButtons.Right && ModifierKeys == Keys.None && this.Form_RightKeyMax && this.Form_Parasitifer != null)
             {
                 WinAPI.ReleaseCapture();
 

@@ -160,8 +160,8 @@ namespace System.Http
             try
             {
                 _Stream = new SslStream(p_RemoteStream);
-                // TLS 1.0, 1.1 (768) and 1.2 (3072); the latter two have no named members in .NET 4.0
-                SslProtocols _Protocols = SslProtocols.Tls | (SslProtocols)768 | (SslProtocols)3072;
+                // TLS 1.0, 1.1 and 1.2
+                SslProtocols _Protocols = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12;
                 // The timeouts hold for the handshake too, so a client that sends nothing is let go.
                 _Stream.ReadTimeout = 10000;
                 _Stream.WriteTimeout = 10000;
