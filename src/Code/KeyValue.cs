@@ -1547,13 +1547,13 @@ namespace System.Code
                         // Any array is joined by its items' text, Json_Decode's object[] too.
                         Convert____Array_to_Line(temp_key.Value as Array, p_Array_Separator, temp_stringBuilder);//只下一级的数组
 
-                        out_NV[temp_key.Key.ToString()] = temp_stringBuilder.ToString();
+                        out_NV[temp_key.Key] = temp_stringBuilder.ToString();
                     }
                     else
                     {
                         // Keys with null values are skipped, so they are missing from the
                         // NameValueCollection.
-                        out_NV[temp_key.Key.ToString()] = temp_key.Value.ToString();
+                        out_NV[temp_key.Key] = temp_key.Value.ToString();
                     }
                 }
             }

@@ -291,7 +291,7 @@ namespace System.Code
 
                 // The result is the element count for an array value and 1 for anything else,
                 // including null.
-                if (kv.Key.ToString() == p_Key)
+                if (kv.Key == p_Key)
                 {
                     if (kv.Value is string[])
                     {

@@ -305,7 +305,6 @@ namespace System.Global
 
             //找左到最近字首位置
             int xBinIndex = 0;
-            int xEndIndex = 0;
 
             int aBinIndex = 0;
             int aEndIndex = 0;

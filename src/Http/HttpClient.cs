@@ -291,10 +291,10 @@ namespace System.Http
 				//
 				xReadLength+=xRead;
 				//
-				if(	   xBuffer[xReadLength-1]==(int)'\n' //10
-					&& xBuffer[xReadLength-2]==(int)'\r' //13
-					&& xBuffer[xReadLength-3]==(int)'\n' //10
-					&& xBuffer[xReadLength-4]==(int)'\r' //13
+				if(	   xBuffer[xReadLength-1]=='\n' //10
+					&& xBuffer[xReadLength-2]=='\r' //13
+					&& xBuffer[xReadLength-3]=='\n' //10
+					&& xBuffer[xReadLength-4]=='\r' //13
 				)
 				{
 					_Response_Header_String=Encoding.ASCII.GetString(xBuffer,0,xReadLength);
@@ -534,71 +534,61 @@ namespace System.Http
 		
 			//
 			string xName="";
-			string xValue="";
 			//
 			xName="Content-Length";
 			if(_Request__Header_Object[xName]==null)
 			{
-				xValue=p_Content_Length.ToString();
-				_Request__Header_Object[xName]=xValue;
+				_Request__Header_Object[xName]=p_Content_Length.ToString();
 			}
 			//	
 			xName="Host";
 			if(_Request__Header_Object[xName]==null)
 			{
-				xValue=p_Uri.Host+":"+(p_Uri.Port).ToString();
-				_Request__Header_Object[xName]=xValue;
+				_Request__Header_Object[xName]=p_Uri.Host+":"+p_Uri.Port.ToString();
 			}
 			//
 			xName="Accept";
 			if(_Request__Header_Object[xName]==null)
 			{
-				xValue=_Attribute__Accept;
-				_Request__Header_Object[xName]=xValue;
+				_Request__Header_Object[xName]=_Attribute__Accept;
 			}
 			//
 			xName="Accept-Encoding";
 			if(_Request__Header_Object[xName]==null)
 			{
-				xValue=this._Attribute__Accept_Encoding;
-				_Request__Header_Object[xName]=xValue;
+				_Request__Header_Object[xName]=this._Attribute__Accept_Encoding;
 			}
 			//
 			xName="Content-Type";
 			if(_Request__Header_Object[xName]==null)
 			{
-				xValue=p_Content_Type;
-				_Request__Header_Object[xName]=xValue;
+				_Request__Header_Object[xName]=p_Content_Type;
 			}
 			//
 			xName="Connection";
 			if(_Request__Header_Object[xName]==null)
 			{
-				xValue=_Attribute__Keep_Alive?"Keep-Alive":"Close";
-				_Request__Header_Object[xName]=xValue;
+				_Request__Header_Object[xName]=_Attribute__Keep_Alive?"Keep-Alive":"Close";
 			}
 			
 			//
 			xName="User-Agent";
 			if(_Request__Header_Object[xName]==null)
 			{
-				xValue=_Attribute__User_Agent;
-				_Request__Header_Object[xName]=xValue;
+				_Request__Header_Object[xName]=_Attribute__User_Agent;
 			}
 			
 			//
 			xName="Referer";
 			if(_Request__Header_Object[xName]==null)
 			{
-				xValue=_Attribute__Referer;
-				_Request__Header_Object[xName]=xValue;
+				_Request__Header_Object[xName]=_Attribute__Referer;
 			}
 			//
 			xName="Cookie";
 			if(_Request__Header_Object[xName]==null)
 			{
-				xValue=_Attribute__Cookie_Text;
-				_Request__Header_Object[xName]=xValue;
+				_Request__Header_Object[xName]=_Attribute__Cookie_Text;
 			}
 			
 			//

@@ -510,7 +510,7 @@ namespace System.Http
             _Cache_Stream_TcpRaw.Seek(Cache_Header_Object.Header_Length, System.IO.SeekOrigin.Begin);
             Reset_Entity_Buffer(Cache_Header_Object.Content_Length);
             _Cache_Stream_TcpRaw.Read(_Cache_Entity_Buffer, 0, Cache_Header_Object.Content_Length);
-            string path = Cache_Header_Object["http__path"].ToString();
+            string path = Cache_Header_Object["http__path"];
             string UrlPara = "";
             int splitIndex = path.IndexOf("?");
             if (splitIndex > -1)
@@ -662,10 +662,10 @@ namespace System.Http
         private String WebSocket_Decide(HttpHeader p_HttpHeader)
         {
             String Connection = p_HttpHeader["connection"];
-            if (Connection != null && Connection.ToString().ToLower() == "upgrade")
+            if (Connection != null && Connection.ToLower() == "upgrade")
             {
                 String upgrade = p_HttpHeader["upgrade"];
-                if (upgrade != null && upgrade.ToString().ToLower() == "websocket")
+                if (upgrade != null && upgrade.ToLower() == "websocket")
                 {
                     String SecWebSocketKey = p_HttpHeader["Sec-WebSocket-Key"];
                     if (SecWebSocketKey != null)
@@ -720,9 +720,9 @@ namespace System.Http
         private byte WebSocket_FirstByte(bool p_IsLastDataFrame, FrameType p_DataFrameType)
         {
             if (p_IsLastDataFrame)
-            { return (byte)(128 + p_DataFrameType.GetHashCode()); }
+            { return (byte)(128 + (int)p_DataFrameType); }
             else
-            { return (byte)(p_DataFrameType.GetHashCode()); }
+            { return (byte)p_DataFrameType; }
         }
 
         private byte[] WebSocket_FollowByte(ulong p_Length)

@@ -34,7 +34,7 @@ namespace System.Http
             {
                 if (this["connection"] != null)
                 {
-                    if (this["connection"].ToString().ToLower() == "keep-alive" || this["connection"].ToString().ToLower() == "upgrade")
+                    if (this["connection"].ToLower() == "keep-alive" || this["connection"].ToLower() == "upgrade")
                     {
                         return true;
                     }

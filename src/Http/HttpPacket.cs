@@ -42,7 +42,7 @@ namespace System.Http
         /// <param name="p_ConnectionType"></param>
         public void Get_ResponseHeader(HttpHeader.ConnectionType p_ConnectionType)
         {
-            int _Content_Length = Response__Body == null ? 0 : Response__Body.Length - (Only_Test_Mode___Tail_Offset);
+            int _Content_Length = Response__Body == null ? 0 : Response__Body.Length - Only_Test_Mode___Tail_Offset;
             Get_ResponseHeader(Rigueur__Http_Status, p_ConnectionType, _Content_Length.ToString(), Rigueur__Content_Type);
         }
         public void Get_ResponseHeader(String p_Http_Status, HttpHeader.ConnectionType p_Connection_Type, String p_Content_Length, String p_Content_Type)
@@ -50,22 +50,18 @@ namespace System.Http
             _Header.OriginalString = "";
 
             String _CRLF = "\r\n";
-            String _Key = "";
 
             if (p_Content_Length != null && p_Content_Length != "")
             {
-                _Key = "content-length";
-                _Header[_Key] = p_Content_Length;
+                _Header["content-length"] = p_Content_Length;
             }
 
             if (p_Content_Type != null && p_Content_Type != "")
             {
-                _Key = "content-type";
-                _Header[_Key] = p_Content_Type;
+                _Header["content-type"] = p_Content_Type;
             }
 
-            _Key = "connection";
-            _Header[_Key] = p_Connection_Type == HttpHeader.ConnectionType.KeepAlive ? "keep-alive" : p_Connection_Type.ToString();
+            _Header["connection"] = p_Connection_Type == HttpHeader.ConnectionType.KeepAlive ? "keep-alive" : p_Connection_Type.ToString();
 
             _Header.OriginalString = string.Format("HTTP/1.1 {0}", p_Http_Status) + _CRLF;
             for (int i = 0; i < _Header.Count; i++)

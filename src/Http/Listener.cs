@@ -179,15 +179,13 @@ namespace System.Http
         public X509Certificate Get_X509(String p_Certificate_File, String p_Access_Password)
         {
             #region X509Store
-            X509Certificate2 _X509Certifiacte = new X509Certificate2(p_Certificate_File, p_Access_Password);
-            return _X509Certifiacte;
+            return new X509Certificate2(p_Certificate_File, p_Access_Password);
             #endregion
         }
         public X509Certificate Get_X509(byte[] p_RawData, String p_Access_Password)
         {
             #region X509Store
-            X509Certificate2 _X509Certifiacte = new X509Certificate2(p_RawData, p_Access_Password);
-            return _X509Certifiacte;
+            return new X509Certificate2(p_RawData, p_Access_Password);
             #endregion
         }
         #endregion
@@ -245,7 +243,7 @@ namespace System.Http
             public override string ToString()
             {
                 IPEndPoint _IPEndPoint = _RemoteEndPoint as IPEndPoint;
-                string[] _IPs = (_RemoteEndPoint as IPEndPoint).Address.ToString().Split('.');
+                string[] _IPs = _IPEndPoint.Address.ToString().Split('.');
                 return _IPs[0].PadLeft(3, '0') + "." + _IPs[1].PadLeft(3, '0') + "." + _IPs[2].PadLeft(3, '0') + "." + _IPs[3].PadLeft(3, '0')
                     + "__" + _IPEndPoint.Port + "__" + _Birthdate.ToString("yyyy-MM-dd_HH-mm-ss_fff");
             }
